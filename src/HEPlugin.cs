@@ -67,11 +67,13 @@ namespace HEPlugin
             filename = fn;
             map = new Map();
             map.Open(filename, true,true,false,false,false);
+            opened = true;
         }
 
         public void CloseMap()
         {
             map.Close();
+            opened = false;
         }
 
         public string[] TagType()
