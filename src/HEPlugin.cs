@@ -174,7 +174,7 @@ namespace HEPlugin
             this.depListBox.ScrollAlwaysVisible = true;
             this.depListBox.Size = new System.Drawing.Size(440, 264);
             this.depListBox.TabIndex = 1;
-            this.depListBox.SelectedIndexChanged += new System.EventHandler(this.listBox1_SelectedIndexChanged);
+            this.depListBox.SelectedIndexChanged += new System.EventHandler(this.depListBox_SelectedIndexChanged);
             // 
             // HEPlugin
             // 
@@ -187,7 +187,7 @@ namespace HEPlugin
 
         }
 
-        private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void depListBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             //return if nothing is selected (happens when listbox is updated)
             if (depListBox.SelectedItem == null) return;
