@@ -45,7 +45,7 @@ namespace HEPlugin
                 {
                     // Each entry is built as dependency text followed by two spaces, a dash and
                     // its type; saveBtn_Click reads the type from after the last dash.
-                    depListBox.Items.Add(""+tag.dependencies[i]+"  -"+tag.depType[i]);
+                    depListBox.Items.Add(tag.dependencies[i]+"  -"+tag.depType[i]);
                 }
             }
 
